@@ -1,0 +1,240 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Security;
+using System.Security.Permissions;
+using System.Security.Policy;
+using System.Threading;
+using RagePluginHook.Bootstrapper;
+
+internal static class PluginBootstrap
+{
+	private static AppDomain pluginDomain;
+
+	private static Loader loader;
+
+	private static string tempDirectory;
+
+	private static AssemblyName pluginAssemblyName;
+
+	private static string executingAssemblyName;
+
+	public static AppDomain PluginDomain
+	{
+		get
+		{
+			return pluginDomain;
+		}
+		private set
+		{
+			pluginDomain = value;
+		}
+	}
+
+	static PluginBootstrap()
+	{
+		AppDomain.CurrentDomain.AssemblyResolve += OnAssemblyResolve;
+		AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
+		executingAssemblyName = Assembly.GetExecutingAssembly().GetName().Name;
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	public static void CreatePluginDomain()
+	{
+		// Only one plugin domain may exist at a time.
+		if (PluginDomain != null)
+		{
+			throw new InvalidOperationException(Module.y<string>(567152412u));
+		}
+		string text = ExtractPluginAssembly();
+		AssemblyName assemblyName;
+		if (pluginAssemblyName == null)
+		{
+			try
+			{
+				assemblyName = AssemblyName.GetAssemblyName(text);
+				pluginAssemblyName = assemblyName;
+			}
+			catch (Exception)
+			{
+				throw new ArgumentException(Module.w<string>(3483776693u), Module.z<string>(4083708029u));
+			}
+		}
+		else
+		{
+			assemblyName = pluginAssemblyName;
+			// On later loads the first name is reused, with CodeBase pointed at the new copy,
+			// because each extraction goes to a fresh folder.
+			assemblyName.CodeBase = new Uri(text).AbsoluteUri;
+		}
+		AppDomainSetup appDomainSetup = new AppDomainSetup();
+		appDomainSetup.ApplicationBase = Environment.CurrentDirectory;
+		appDomainSetup.PrivateBinPath = Path.GetDirectoryName(text);
+		AppDomain appDomain = AppDomain.CreateDomain(assemblyName.Name + Module.z<string>(2655353279u), null, appDomainSetup, new PermissionSet(PermissionState.Unrestricted), Array.Empty<StrongName>());
+		PluginDomain = appDomain;
+		appDomain.InitializeLifetimeService();
+		appDomain.SetupInformation.PrivateBinPathProbe = string.Empty;
+		string text2 = typeof(Loader).FullName;
+		string location = Assembly.GetExecutingAssembly().Location;
+		(loader = (Loader)appDomain.CreateInstanceFromAndUnwrap(location, text2)).Initialize(PluginOptions.ec, text, assemblyName);
+	}
+
+	private static string ExtractPluginAssembly()
+	{
+		string text = Path.GetTempPath();
+		// Two random names without extensions are joined, e.g. "abc12def" and "ghi34jkl" give
+		// "abc12defghi34jkl".
+		string text2 = Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + Path.GetFileNameWithoutExtension(Path.GetRandomFileName());
+		text = Path.Combine(text, text2);
+		if (!Directory.Exists(text))
+		{
+			Directory.CreateDirectory(text);
+		}
+		tempDirectory = text;
+		text = Path.Combine(text, Module.z<string>(2228833723u));
+		byte[] array;
+		byte[] array2;
+		ReadEmbeddedAssembly(out array, out array2);
+		// With no embedded copy, the plugin is copied from the working folder, along with its
+		// symbol file when present.
+		if (array == null)
+		{
+			File.Copy(Path.Combine(Environment.CurrentDirectory, Module.aa<string>(2318618398u)), text, overwrite: true);
+			string result = Path.Combine(Environment.CurrentDirectory, Module.z<string>(1048462010u));
+			if (File.Exists(result))
+			{
+				File.Copy(result, Path.ChangeExtension(text, Module.y<string>(1647628427u)), overwrite: true);
+			}
+			return text;
+		}
+		File.WriteAllBytes(text, array);
+		if (array2 != null)
+		{
+			File.WriteAllBytes(Path.ChangeExtension(text, Module.x<string>(2121108170u)), array2);
+		}
+		return text;
+	}
+
+	private static void ReadEmbeddedAssembly(out byte[] assemblyBytes, out byte[] symbolBytes)
+	{
+		assemblyBytes = null;
+		symbolBytes = null;
+		using (Stream stream = typeof(PluginBootstrap).Assembly.GetManifestResourceStream(Module.w<string>(2621411826u)))
+		{
+			if (stream != null)
+			{
+				byte[] array = new byte[stream.Length];
+				stream.Read(array, 0, array.Length);
+				assemblyBytes = array;
+			}
+		}
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	internal static void RestartPlugin()
+	{
+		if (PluginDomain != null)
+		{
+			UnloadPluginDomain();
+			// Waits half a second after unloading before the new domain is created.
+			Thread.Sleep(500);
+		}
+		CreatePluginDomain();
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	internal static void UnloadPluginDomain()
+	{
+		if (PluginDomain == null)
+		{
+			throw new InvalidOperationException(Module.aa<string>(4166704415u));
+		}
+		if (loader != null)
+		{
+			// Errors from Uninitialize are ignored so the domain is still unloaded.
+			try
+			{
+				loader.Uninitialize();
+			}
+			catch (Exception)
+			{
+			}
+		}
+		try
+		{
+			AppDomain.Unload(PluginDomain);
+			// Cleared only when Unload succeeds; otherwise the error just goes to the console and
+			// PluginDomain stays set, so a later CreatePluginDomain call throws.
+			PluginDomain = null;
+		}
+		catch (Exception ex)
+		{
+			Console.WriteLine(Module.x<string>(1707329516u));
+			Console.WriteLine(ex.GetType().FullName + Module.z<string>(621942454u) + ex.Message);
+			Console.WriteLine(ex.StackTrace);
+			if (ex.InnerException != null)
+			{
+				Console.WriteLine(Module.y<string>(181231181u) + ex.InnerException.GetType().FullName + Module.y<string>(1317342031u) + ex.InnerException.Message);
+				Console.WriteLine(Module.aa<string>(1271807065u) + ex.InnerException.StackTrace);
+			}
+		}
+		try
+		{
+			if (Directory.Exists(tempDirectory))
+			{
+				Directory.Delete(tempDirectory, recursive: true);
+			}
+		}
+		catch (Exception)
+		{
+			// If the folder cannot be deleted now, a background thread keeps retrying so unloading
+			// does not block.
+			Thread thread = new Thread(new ParameterizedThreadStart(DeleteDirectory));
+			thread.Start(tempDirectory);
+		}
+	}
+
+	private static void DeleteDirectory(object path)
+	{
+		DeleteDirectory((string)path);
+	}
+
+	private static void DeleteDirectory(string path)
+	{
+		// Retries every 250 ms with no limit; it stops only once the folder is deleted or no
+		// longer exists.
+		while (true)
+		{
+			try
+			{
+				if (Directory.Exists(path))
+				{
+					Directory.Delete(path, recursive: true);
+				}
+				break;
+			}
+			catch (Exception)
+			{
+				Thread.Sleep(250);
+			}
+		}
+	}
+
+	private static void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)
+	{
+		Console.WriteLine();
+		Console.WriteLine();
+		Console.WriteLine();
+		Console.WriteLine(Module.x<string>(3433507978u));
+	}
+
+	private static Assembly OnAssemblyResolve(object sender, ResolveEventArgs args)
+	{
+		if (args.Name.Contains(executingAssemblyName))
+		{
+			return Assembly.GetExecutingAssembly();
+		}
+		return null;
+	}
+}
