@@ -33,15 +33,16 @@ public class PluginBootstrapTests
 	[Fact]
 	public void LoadsRestartsAndUnloadsThePlugin()
 	{
+		string started = "started in Plugin2655353279 from " + Path.GetTempPath();
 		File.Delete("plugin.log");
 		PluginBootstrap.CreatePluginDomain();
-		string first = AwaitReport("started in Plugin2655353279 from " + Path.GetTempPath());
+		string first = AwaitReport(started);
 		Assert.Equal("Plugin2655353279", PluginBootstrap.PluginDomain.FriendlyName);
 		Assert.EndsWith(" with ec", File.ReadAllText("plugin.log").Trim());
 		Assert.True(File.Exists(Path.Combine(first, "2228833723.1647628427")));
 
 		PluginBootstrap.RestartPlugin();
-		string second = AwaitReport("started in Plugin2655353279 from " + Path.GetTempPath());
+		string second = AwaitReport(started);
 		Assert.NotEqual(first, second);
 		Assert.False(Directory.Exists(first));
 
@@ -55,14 +56,12 @@ public class PluginBootstrapTests
 	public void RejectsBadFilesAndCallsOutOfOrder()
 	{
 		FieldInfo pluginAssemblyName = typeof(PluginBootstrap).GetField("pluginAssemblyName", BindingFlags.NonPublic | BindingFlags.Static);
-		object kept = pluginAssemblyName.GetValue(null);
 		pluginAssemblyName.SetValue(null, null);
 		File.Move("2318618398", "plugin");
 		File.WriteAllText("2318618398", "no assembly");
 		Assert.Throws<ArgumentException>(() => PluginBootstrap.CreatePluginDomain());
 		File.Delete("2318618398");
 		File.Move("plugin", "2318618398");
-		pluginAssemblyName.SetValue(null, kept);
 
 		Assert.Throws<InvalidOperationException>(() => PluginBootstrap.UnloadPluginDomain());
 		PluginBootstrap.CreatePluginDomain();
