@@ -71,10 +71,10 @@ internal static class PluginBootstrap
 		AppDomainSetup appDomainSetup = new AppDomainSetup();
 		appDomainSetup.ApplicationBase = Environment.CurrentDirectory;
 		appDomainSetup.PrivateBinPath = Path.GetDirectoryName(text);
+		appDomainSetup.PrivateBinPathProbe = string.Empty;
 		AppDomain appDomain = AppDomain.CreateDomain(assemblyName.Name + Module.z<string>(2655353279u), null, appDomainSetup, new PermissionSet(PermissionState.Unrestricted), Array.Empty<StrongName>());
 		PluginDomain = appDomain;
 		appDomain.InitializeLifetimeService();
-		appDomain.SetupInformation.PrivateBinPathProbe = string.Empty;
 		string text2 = typeof(Loader).FullName;
 		string location = Assembly.GetExecutingAssembly().Location;
 		(loader = (Loader)appDomain.CreateInstanceFromAndUnwrap(location, text2)).Initialize(PluginOptions.ec, text, assemblyName);
@@ -127,6 +127,14 @@ internal static class PluginBootstrap
 				byte[] array = new byte[stream.Length];
 				stream.Read(array, 0, array.Length);
 				assemblyBytes = array;
+			}
+		}
+		using (Stream stream = typeof(PluginBootstrap).Assembly.GetManifestResourceStream(Path.ChangeExtension(Module.w<string>(2621411826u), Module.x<string>(2121108170u))))
+		{
+			if (stream != null)
+			{
+				symbolBytes = new byte[stream.Length];
+				stream.Read(symbolBytes, 0, symbolBytes.Length);
 			}
 		}
 	}
@@ -191,6 +199,7 @@ internal static class PluginBootstrap
 			// If the folder cannot be deleted now, a background thread keeps retrying so unloading
 			// does not block.
 			Thread thread = new Thread(new ParameterizedThreadStart(DeleteDirectory));
+			thread.IsBackground = true;
 			thread.Start(tempDirectory);
 		}
 	}
