@@ -47,13 +47,13 @@ internal static class PluginBootstrap
 		{
 			throw new InvalidOperationException(Module.y<string>(567152412u));
 		}
-		string text = ExtractPluginAssembly();
+		string pluginPath = ExtractPluginAssembly();
 		AssemblyName assemblyName;
 		if (pluginAssemblyName == null)
 		{
 			try
 			{
-				assemblyName = AssemblyName.GetAssemblyName(text);
+				assemblyName = AssemblyName.GetAssemblyName(pluginPath);
 				pluginAssemblyName = assemblyName;
 			}
 			catch (Exception)
@@ -66,54 +66,54 @@ internal static class PluginBootstrap
 			assemblyName = pluginAssemblyName;
 			// On later loads the first name is reused, with CodeBase pointed at the new copy,
 			// because each extraction goes to a fresh folder.
-			assemblyName.CodeBase = new Uri(text).AbsoluteUri;
+			assemblyName.CodeBase = new Uri(pluginPath).AbsoluteUri;
 		}
 		AppDomainSetup appDomainSetup = new AppDomainSetup();
 		appDomainSetup.ApplicationBase = Environment.CurrentDirectory;
-		appDomainSetup.PrivateBinPath = Path.GetDirectoryName(text);
+		appDomainSetup.PrivateBinPath = Path.GetDirectoryName(pluginPath);
 		appDomainSetup.PrivateBinPathProbe = string.Empty;
 		AppDomain appDomain = AppDomain.CreateDomain(assemblyName.Name + Module.z<string>(2655353279u), null, appDomainSetup, new PermissionSet(PermissionState.Unrestricted), Array.Empty<StrongName>());
 		PluginDomain = appDomain;
 		appDomain.InitializeLifetimeService();
-		string text2 = typeof(Loader).FullName;
+		string loaderTypeName = typeof(Loader).FullName;
 		string location = Assembly.GetExecutingAssembly().Location;
-		(loader = (Loader)appDomain.CreateInstanceFromAndUnwrap(location, text2)).Initialize(PluginOptions.ec, text, assemblyName);
+		(loader = (Loader)appDomain.CreateInstanceFromAndUnwrap(location, loaderTypeName)).Initialize(PluginOptions.ec, pluginPath, assemblyName);
 	}
 
 	private static string ExtractPluginAssembly()
 	{
-		string text = Path.GetTempPath();
+		string path = Path.GetTempPath();
 		// Two random names without extensions are joined, e.g. "abc12def" and "ghi34jkl" give
 		// "abc12defghi34jkl".
-		string text2 = Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + Path.GetFileNameWithoutExtension(Path.GetRandomFileName());
-		text = Path.Combine(text, text2);
-		if (!Directory.Exists(text))
+		string directoryName = Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + Path.GetFileNameWithoutExtension(Path.GetRandomFileName());
+		path = Path.Combine(path, directoryName);
+		if (!Directory.Exists(path))
 		{
-			Directory.CreateDirectory(text);
+			Directory.CreateDirectory(path);
 		}
-		tempDirectory = text;
-		text = Path.Combine(text, Module.z<string>(2228833723u));
-		byte[] array;
-		byte[] array2;
-		ReadEmbeddedAssembly(out array, out array2);
+		tempDirectory = path;
+		path = Path.Combine(path, Module.z<string>(2228833723u));
+		byte[] assemblyBytes;
+		byte[] symbolBytes;
+		ReadEmbeddedAssembly(out assemblyBytes, out symbolBytes);
 		// With no embedded copy, the plugin is copied from the working folder, along with its
 		// symbol file when present.
-		if (array == null)
+		if (assemblyBytes == null)
 		{
-			File.Copy(Path.Combine(Environment.CurrentDirectory, Module.aa<string>(2318618398u)), text, overwrite: true);
-			string result = Path.Combine(Environment.CurrentDirectory, Module.z<string>(1048462010u));
-			if (File.Exists(result))
+			File.Copy(Path.Combine(Environment.CurrentDirectory, Module.aa<string>(2318618398u)), path, overwrite: true);
+			string symbolPath = Path.Combine(Environment.CurrentDirectory, Module.z<string>(1048462010u));
+			if (File.Exists(symbolPath))
 			{
-				File.Copy(result, Path.ChangeExtension(text, Module.y<string>(1647628427u)), overwrite: true);
+				File.Copy(symbolPath, Path.ChangeExtension(path, Module.y<string>(1647628427u)), overwrite: true);
 			}
-			return text;
+			return path;
 		}
-		File.WriteAllBytes(text, array);
-		if (array2 != null)
+		File.WriteAllBytes(path, assemblyBytes);
+		if (symbolBytes != null)
 		{
-			File.WriteAllBytes(Path.ChangeExtension(text, Module.x<string>(2121108170u)), array2);
+			File.WriteAllBytes(Path.ChangeExtension(path, Module.x<string>(2121108170u)), symbolBytes);
 		}
-		return text;
+		return path;
 	}
 
 	private static void ReadEmbeddedAssembly(out byte[] assemblyBytes, out byte[] symbolBytes)
