@@ -75,9 +75,8 @@ internal static class PluginBootstrap
 		AppDomain appDomain = AppDomain.CreateDomain(assemblyName.Name + Module.z<string>(2655353279u), null, appDomainSetup, new PermissionSet(PermissionState.Unrestricted), Array.Empty<StrongName>());
 		PluginDomain = appDomain;
 		appDomain.InitializeLifetimeService();
-		string loaderTypeName = typeof(Loader).FullName;
 		string location = Assembly.GetExecutingAssembly().Location;
-		(loader = (Loader)appDomain.CreateInstanceFromAndUnwrap(location, loaderTypeName)).Initialize(PluginOptions.ec, pluginPath, assemblyName);
+		(loader = (Loader)appDomain.CreateInstanceFromAndUnwrap(location, typeof(Loader).FullName)).Initialize(PluginOptions.ec, pluginPath, assemblyName);
 	}
 
 	private static string ExtractPluginAssembly()
@@ -124,9 +123,8 @@ internal static class PluginBootstrap
 		{
 			if (stream != null)
 			{
-				byte[] array = new byte[stream.Length];
-				stream.Read(array, 0, array.Length);
-				assemblyBytes = array;
+				assemblyBytes = new byte[stream.Length];
+				stream.Read(assemblyBytes, 0, assemblyBytes.Length);
 			}
 		}
 		using (Stream stream = typeof(PluginBootstrap).Assembly.GetManifestResourceStream(Path.ChangeExtension(Module.w<string>(2621411826u), Module.x<string>(2121108170u))))
